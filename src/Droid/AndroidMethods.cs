@@ -3,6 +3,8 @@ using Android.Views;
 
 using Firebase.Messaging;
 
+[assembly: Xamarin.Forms.Dependency(typeof(uCongress.Droid.AndroidMethods))]
+
 namespace uCongress.Droid
 {
     public class AndroidMethods : Activity, IMethods
