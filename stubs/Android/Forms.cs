@@ -34,11 +34,12 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             Device.PlatformServices = new PlatformServices();
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName, (page, args) => { lock (Alerts) Alerts.Add(args); });
             if (installed) return;
             installed = true;
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<IDeserializer, PropertiesFile>();
-            MessagingCenter.Subscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName, (page, args) => { lock (Alerts) Alerts.Add(args); });
             System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new Observer<System.Diagnostics.DiagnosticListener>(l =>
             {
                 if (l.Name == "HttpHandlerDiagnosticListener")

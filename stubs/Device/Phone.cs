@@ -158,7 +158,8 @@ namespace TextDevice
                 for (; browsed < Browser.Opened.Count; browsed++) sb.AppendLine("browser: " + Browser.Opened[browsed]);
             lock (ActivityThread.Crashes)
                 for (; crashes < ActivityThread.Crashes.Count; crashes++) sb.AppendLine("crash: " + ActivityThread.Crashes[crashes].Message);
-            return sb.ToString();
+            // Icon-font glyphs (private use area) are shown as their code point.
+            return Regex.Replace(sb.ToString(), "[\uf000-\uf8ff]", m => "[" + ((int)m.Value[0]).ToString("x") + "]");
         }
 
         static void Show(Element e, Dictionary<Element, string> names, StringBuilder sb)
@@ -225,7 +226,7 @@ namespace TextDevice
         static string Html(string html)
         {
             if (html == null) return "";
-            var text = Regex.Replace(html, "<a [^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", "$2 <$1>", RegexOptions.Singleline);
+            var text = Regex.Replace(html, "<a [^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", "$2 [$1]", RegexOptions.Singleline);
             return Regex.Replace(Regex.Replace(text, "<[^>]+>", " "), @"\s+", " ").Trim();
         }
     }
