@@ -77,11 +77,9 @@ namespace uCongress
                                     if (responseStr.StartsWith("ACTIVESESSIONS:", StringComparison.Ordinal))
                                     {
                                         // 15 is the length of "ACTIVESESSIONS:", so this is the
-                                        // comma-separated id list that follows the prefix. When
-                                        // the list is empty, every IsActive flag keeps its last
-                                        // value rather than being cleared.
+                                        // comma-separated id list that follows the prefix. An
+                                        // empty list clears every IsActive flag.
                                         string sessions = responseStr.Substring(15);
-                                        if (sessions.Length > 0)
                                         {
                                             foreach (DaySesionGroup DayGroup in AllGroupedSessions)
                                             {
@@ -186,12 +184,10 @@ namespace uCongress
                                         // format or Convert.ToDateTime throws.
                                         var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
                                         var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                        // MinStHour and MaxEndHour are reset whenever a day gets
-                                        // its first session. They end up holding the range of the
-                                        // last day that has any session, not of the whole agenda.
-                                        // Example: day 1 runs 9:00–18:00 and day 2 runs
-                                        // 10:00–12:00; the polling window becomes 10:00–12:00.
-                                        if (dayGrop.Count > 0)
+                                        // MinStHour and MaxEndHour are set by the first loaded
+                                        // session and then widened, so they span every loaded
+                                        // session of every day.
+                                        if (MinStHour != default(DateTime))
                                         {
                                             if (MinStHour > dtStHour)
                                             {
@@ -292,7 +288,7 @@ namespace uCongress
                                             int ThisSessionId = Convert.ToInt32(xS.Attribute("Id").Value, CultureInfo.CurrentCulture);
                                             var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
                                             var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                            if (dayGrop.Count > 0)
+                                            if (MinStHour != default(DateTime))
                                             {
                                                 if (MinStHour > dtStHour)
                                                 {
@@ -350,7 +346,7 @@ namespace uCongress
                                         {
                                             var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
                                             var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                            if (dayGrop.Count > 0)
+                                            if (MinStHour != default(DateTime))
                                             {
                                                 if (MinStHour > dtStHour)
                                                 {
@@ -416,7 +412,7 @@ namespace uCongress
                                         {
                                             var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
                                             var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                            if (dayGrop.Count > 0)
+                                            if (MinStHour != default(DateTime))
                                             {
                                                 if (MinStHour > dtStHour)
                                                 {

@@ -41,7 +41,7 @@ namespace uCongress
             }
             else
             {
-                SpkWebView.Source = new HtmlWebViewSource { BaseUrl = spkUrl };
+                SpkWebView.Source = new UrlWebViewSource { Url = spkUrl };
             }
         }
     }
