@@ -27,10 +27,10 @@ namespace uCongress
                     // Stop analysis until we navigate away so we don't keep reading barcodes
                     this.zxing.IsAnalyzing = false;
 
+                    //pop scanning page
+                    await Navigation.PopAsync().ConfigureAwait(true);
                     // Pass the scanned text on
                     MessagingCenter.Send<EvtScanPage, string>(this, "ScanComplete", result.Text);
-                    //pop scanning page
-                    await Navigation.PopAsync().ConfigureAwait(false);
                 });
 
             // Returning true keeps the 3-second autofocus timer running for the app's lifetime,

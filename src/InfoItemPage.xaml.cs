@@ -58,7 +58,7 @@ namespace uCongress
             {
                 e.Cancel = true;
                 //open speaker links in app, all others in the browser
-                if (e.Url.StartsWith("https://www.events-portal.example/xEvent/vws/xAgenda/SpeakerInfo.asp?p="))
+                if (e.Url.StartsWith("https://www.conf.example/xEvent/vws/xAgenda/SpeakerInfo.asp?p="))
                 {
                     await Navigation.PushAsync(new SpeakerPage(e.Url)).ConfigureAwait(false);
                 }
