@@ -68,12 +68,12 @@ namespace TextDevice
                     break;
                 case "answer":
                     AlertArguments alert;
-                    lock (Xamarin.Forms.Forms.Alerts) { alert = Xamarin.Forms.Forms.Alerts.Last(); Xamarin.Forms.Forms.Alerts.Remove(alert); }
+                    lock (Xamarin.Forms.Forms.Alerts) { alert = Xamarin.Forms.Forms.Alerts.LastOrDefault() ?? throw new InvalidOperationException("no alert is open"); Xamarin.Forms.Forms.Alerts.Remove(alert); }
                     ActivityThread.Post(() => alert.SetResult(arg(1) == "yes" && alert.Accept != null));
                     break;
                 case "scan":
-                    ActivityThread.Run(() => { });
-                    var scanner = Page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(Page)).OfType<ZXingScannerView>().First();
+                    var scanner = Page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(Page)).OfType<ZXingScannerView>().FirstOrDefault()
+                        ?? throw new InvalidOperationException("no scanner on this page");
                     scanner.RaiseScanResult(new ZXing.Result(line.Trim().Substring(5), null, null, ZXing.BarcodeFormat.QR_CODE));
                     break;
                 case "push":
@@ -97,7 +97,7 @@ namespace TextDevice
         public static void Settle()
         {
             var quiet = 0;
-            for (var waited = 0; quiet < 5 && waited < 20000; waited += 10)
+            for (var waited = 0; quiet < 8 && waited < 20000; waited += 10)
             {
                 Thread.Sleep(10);
                 quiet = Xamarin.Forms.Forms.IsIdle ? quiet + 1 : 0;
