@@ -2,7 +2,6 @@
 // from one XML file per event code (<CODE>.xml). The file's <Server> element (visitors, messages,
 // attendance, stored contacts) stays on the server; the rest is the document xAgenda/ sends.
 using System.Globalization;
-using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Xml.Linq;
@@ -22,7 +21,9 @@ namespace uCongress.Server
             public Dictionary<string, SortedDictionary<int, string>> Contacts = new();
         }
 
-        static readonly byte[] Banner = MakePng();
+        // The banner: a blank 1x1 transparent PNG.
+        static readonly byte[] Banner = Convert.FromHexString(
+            "89504e470d0a1a0a0000000d49484452000000010000000108060000001f15c4890000000d49444154789c6360606060000000050001a5f645400000000049454e44ae426082");
         readonly Dictionary<string, Evt> events = new();
         readonly HttpListener listener = new();
 
@@ -235,34 +236,5 @@ namespace uCongress.Server
             "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><meta name=\"viewport\" content=\"width=device-width\">"
             + $"<title>{H(title)}</title></head><body style=\"font-family:sans-serif;margin:12px\">"
             + $"<h2 style=\"color:{e?.Color ?? "#333"}\">{H(title)}</h2>{body}</body></html>");
-
-        // A blank 1x1 transparent PNG, built here: signature, IHDR, zlib-compressed IDAT, IEND.
-        static byte[] MakePng()
-        {
-            var png = new MemoryStream();
-            png.Write([137, 80, 78, 71, 13, 10, 26, 10]);
-            Chunk(png, "IHDR", [0, 0, 0, 1, 0, 0, 0, 1, 8, 6, 0, 0, 0]);
-            var raw = new MemoryStream();
-            using (var z = new ZLibStream(raw, CompressionLevel.Optimal, true)) z.Write(new byte[5]);
-            Chunk(png, "IDAT", raw.ToArray());
-            Chunk(png, "IEND", []);
-            return png.ToArray();
-        }
-
-        static void Chunk(Stream s, string type, byte[] data)
-        {
-            byte[] buf = [.. Encoding.ASCII.GetBytes(type), .. data];
-            uint crc = ~0u;
-            foreach (byte b in buf)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (uint)-(int)(crc & 1));
-            }
-            BigEndian(s, (uint)data.Length);
-            s.Write(buf);
-            BigEndian(s, ~crc);
-        }
-
-        static void BigEndian(Stream s, uint n) => s.Write([(byte)(n >> 24), (byte)(n >> 16), (byte)(n >> 8), (byte)n]);
     }
 }
