@@ -24,10 +24,11 @@ namespace uCongress.Tests
         public void PushWithANotificationPostsItAndDataOnlyPostsNone()
         {
             Start();
-            Assert.Contains("notification: uCongress Notification: Hello", Do("push Hello"));
+            SignIn();
+            Assert.Contains("notification: uCongress Notification: Hello", Do("push DEMO Hello"));
             FirebaseMessaging.Deliver(new RemoteMessage(null, new Dictionary<string, string> { ["k"] = "v" }));
             Assert.Equal(1, NotificationManager.Instance.PostCount);
-            Do("push Again");
+            Do("push DEMO Again");
             var posted = Assert.Single(NotificationManager.Instance.Posted);
             Assert.Equal(0, posted.Key);
             Assert.Equal("Again", posted.Value.Text);

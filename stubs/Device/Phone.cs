@@ -3,13 +3,17 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
+using Android.Views;
 using Firebase.Messaging;
+using Plugin.LocalNotifications;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -19,7 +23,9 @@ namespace TextDevice
 {
     public class Phone
     {
+        static readonly HttpClient web = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
         int notifications, browsed, crashes;
+        string reminders = "";
 
         public Activity Activity { get; }
 
@@ -42,6 +48,7 @@ namespace TextDevice
         {
             var parts = line.Trim().Split(' ', 3);
             string arg(int i) => parts.Length > i ? parts[i] : throw new ArgumentException("missing argument: " + line);
+            var said = "";
             switch (parts[0])
             {
                 case "type":
@@ -77,7 +84,9 @@ namespace TextDevice
                     scanner.RaiseScanResult(new ZXing.Result(line.Trim().Substring(5), null, null, ZXing.BarcodeFormat.QR_CODE));
                     break;
                 case "push":
-                    FirebaseMessaging.Deliver(new RemoteMessage(line.Trim().Substring(5)));
+                    // A topic message reaches the app only while it is subscribed to the topic.
+                    if (FirebaseMessaging.Instance.Topics.ContainsKey(arg(1))) FirebaseMessaging.Deliver(new RemoteMessage(arg(2)));
+                    else said = "push: not subscribed to " + arg(1) + Environment.NewLine;
                     break;
                 case "offline":
                 case "online":
@@ -90,7 +99,7 @@ namespace TextDevice
                     throw new ArgumentException("unknown command: " + parts[0]);
             }
             Settle();
-            return Screen();
+            return Screen() + said;
         }
 
         /// <summary>Waits until the main thread is idle, no animation runs and every request is answered.</summary>
@@ -158,6 +167,10 @@ namespace TextDevice
                 for (; browsed < Browser.Opened.Count; browsed++) sb.AppendLine("browser: " + Browser.Opened[browsed]);
             lock (ActivityThread.Crashes)
                 for (; crashes < ActivityThread.Crashes.Count; crashes++) sb.AppendLine("crash: " + ActivityThread.Crashes[crashes].Message);
+            var scheduled = string.Concat(CrossLocalNotifications.Current.Scheduled.OrderBy(r => r.Value.NotifyTime).ThenBy(r => r.Key).Select(r =>
+                "reminder: " + r.Value.NotifyTime.ToString("d/M/yyyy HH:mm", CultureInfo.InvariantCulture) + " " + r.Value.Title + ": " + r.Value.Body + Environment.NewLine));
+            if (scheduled != reminders) sb.Append((reminders = scheduled) == "" ? "reminders: none" + Environment.NewLine : scheduled);
+            if (Activity.Window.Flags.HasFlag(WindowManagerFlags.KeepScreenOn)) sb.AppendLine("screen: kept on");
             // Icon-font glyphs (private use area) are shown as their code point.
             return Regex.Replace(sb.ToString(), "[\uf000-\uf8ff]", m => "[" + ((int)m.Value[0]).ToString("x") + "]");
         }
@@ -188,7 +201,7 @@ namespace TextDevice
                     sb.AppendLine("image " + label + (i.Source is UriImageSource u ? u.Uri.ToString() : (i.Source as FileImageSource)?.File));
                     return;
                 case WebView w:
-                    sb.AppendLine("web " + label + (w.Source is UrlWebViewSource url ? url.Url : Html((w.Source as HtmlWebViewSource)?.Html)));
+                    sb.AppendLine("web " + label + (w.Source is UrlWebViewSource url ? url.Url + Load(url.Url) : Html((w.Source as HtmlWebViewSource)?.Html)));
                     return;
                 case ListView list:
                     sb.AppendLine("list " + label);
@@ -223,10 +236,19 @@ namespace TextDevice
             return string.Join(" ", texts.Where(s => !string.IsNullOrEmpty(s)));
         }
 
-        static string Html(string html)
+        /// <summary>The text of a page of the app's own server, on a line after its address; nothing for other addresses or no answer.</summary>
+        static string Load(string url)
+        {
+            if (!url.StartsWith(Xamarin.Forms.Application.Current.Resources["WebServiceRootUrl"].ToString(), StringComparison.Ordinal)) return "";
+            try { return Environment.NewLine + "  " + Html(web.GetStringAsync(url).GetAwaiter().GetResult(), new Uri(url)); }
+            catch (Exception) { return ""; }
+        }
+
+        static string Html(string html, Uri at = null)
         {
             if (html == null) return "";
-            var text = Regex.Replace(html, "<a [^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", "$2 [$1]", RegexOptions.Singleline);
+            var text = Regex.Replace(Regex.Replace(html, "<head>.*?</head>", "", RegexOptions.Singleline), "<a [^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>",
+                m => m.Groups[2].Value + " [" + (at == null ? m.Groups[1].Value : new Uri(at, m.Groups[1].Value).ToString()) + "]", RegexOptions.Singleline);
             return Regex.Replace(Regex.Replace(text, "<[^>]+>", " "), @"\s+", " ").Trim();
         }
     }
