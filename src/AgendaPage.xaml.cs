@@ -56,12 +56,13 @@ namespace uCongress
                     {
                         // The work runs on a pool thread, and the timer callback returns straight
                         // away. A slow request does not hold up the timer; the next tick fires 180
-                        // seconds later no matter how long this takes.
+                        // seconds later no matter how long this takes. The flags are set on the main
+                        // thread, since the list shows them.
                         Task.Run(async () =>
                         {
                             if (Connectivity.NetworkAccess != NetworkAccess.None)
                             {
-                                HttpClient httpClient = new HttpClient();
+                                using HttpClient httpClient = new HttpClient();
                                 try
                                 {
                                     // The URL is built from the WebServiceRootUrl resource and the
@@ -80,6 +81,7 @@ namespace uCongress
                                         // comma-separated id list that follows the prefix. An
                                         // empty list clears every IsActive flag.
                                         string sessions = responseStr.Substring(15);
+                                        Device.BeginInvokeOnMainThread(() =>
                                         {
                                             foreach (DaySesionGroup DayGroup in AllGroupedSessions)
                                             {
@@ -100,7 +102,7 @@ namespace uCongress
                                                     }
                                                 }
                                             }
-                                        }
+                                        });
                                     }
                                 }
                                 catch (HttpRequestException) { }
@@ -108,32 +110,36 @@ namespace uCongress
                             else
                             {
                                 // No Connectivity
-                                foreach (DaySesionGroup DayGroup in AllGroupedSessions)
+                                Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    foreach (aSession item in DayGroup)
+                                    foreach (DaySesionGroup DayGroup in AllGroupedSessions)
                                     {
-                                        // Without a network, activity is computed locally from
-                                        // each session's start and end time. Both bounds are
-                                        // exclusive, so a session is not active at its exact start
-                                        // or end instant.
-                                        if ((crntTime > item.StHour) && (crntTime < item.EndHour))
+                                        foreach (aSession item in DayGroup)
                                         {
-                                            item.IsActive = true;
-                                        }
-                                        else
-                                        {
-                                            item.IsActive = false;
+                                            // Without a network, activity is computed locally from
+                                            // each session's start and end time. Both bounds are
+                                            // exclusive, so a session is not active at its exact start
+                                            // or end instant.
+                                            if ((crntTime > item.StHour) && (crntTime < item.EndHour))
+                                            {
+                                                item.IsActive = true;
+                                            }
+                                            else
+                                            {
+                                                item.IsActive = false;
+                                            }
                                         }
                                     }
-                                }
+                                });
                             }
                         });
                     }
                 }
 
-                // Device.StartTimer repeats while the callback returns true. OnDisappearing clears
-                // sTimerOn, so the timer stops on its next tick, up to 180 seconds later.
-                return sTimerOn; // True = Repeat again, False = Stop the timer
+                // Device.StartTimer repeats while the callback returns true. While another page
+                // covers this one, OnDisappearing has cleared sTimerOn and ticks do nothing until
+                // OnAppearing sets it again; once the page is popped, the timer stops on its next tick.
+                return Parent != null; // True = Repeat again, False = Stop the timer
             });
         }
 
@@ -531,6 +537,12 @@ namespace uCongress
         }
 
         #region Events
+        protected override void OnAppearing()
+        {
+            sTimerOn = true;
+            base.OnAppearing();
+        }
+
         protected override void OnDisappearing()
         {
             sTimerOn = false;

@@ -51,9 +51,13 @@ namespace uCongress
 
                     HtmlWebViewSource tmp = new HtmlWebViewSource();
                     XElement contents = (XElement)xmlDoctmp.Descendants("AppInfo").Descendants("Content").Descendants("section").Where(x => (string)x.Attribute("lUrl") == xtraPage).FirstOrDefault();
-                    Title = contents.Element("title").Value;
-                    tmp.Html = "<html><body style=\"margin:0;\">" + contents.Element("body").Value + "</body></html>";
-                    CustomPageWebView.Source = tmp;                   
+                    // A link to a section that is not in the data leaves the page as it is.
+                    if (contents != null)
+                    {
+                        Title = contents.Element("title").Value;
+                        tmp.Html = "<html><body style=\"margin:0;\">" + contents.Element("body").Value + "</body></html>";
+                        CustomPageWebView.Source = tmp;                   
+                    }
                 }
             }
             else

@@ -33,13 +33,13 @@ namespace uCongress
                     MessagingCenter.Send<EvtScanPage, string>(this, "ScanComplete", result.Text);
                 });
 
-            // Returning true keeps the 3-second autofocus timer running for the app's lifetime,
-            // even after the page is popped, because nothing stops it.
+            // The 3-second autofocus timer runs while the page is in the navigation stack and
+            // stops once the page is popped.
             Device.StartTimer(TimeSpan.FromSeconds(3), () =>
             {
                 if (zxing.IsScanning)
                     zxing.AutoFocus();
-                return true;
+                return Parent != null;
             });
             // Create an overlay
             overlay = new ZXingDefaultOverlay

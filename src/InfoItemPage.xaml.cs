@@ -34,10 +34,10 @@ namespace uCongress
                     {
                         infos = xmlDoctmp.Descendants("AppInfo").FirstOrDefault();
                     }
-                    // Matches the section id attribute as text, so itemId 7 matches id="7" but not
-                    // id="07".
+                    // Reads the section id attribute as a number, as the list page does, so itemId
+                    // 7 matches id="7" and id="07".
                     IEnumerable<XElement> listOfInfoItems = from item in xmlDoctmp.Descendants("section")
-                                                            where (string)item.Attribute("id") == itemId.ToString()
+                                                            where (int?)item.Attribute("id") == itemId
                                                             select item;
                     XElement itemFound = (XElement)listOfInfoItems.FirstOrDefault();
 

@@ -47,9 +47,9 @@ namespace uCongress
                     HttpContent htContent = response.Content;
                     string sResult = await htContent.ReadAsStringAsync().ConfigureAwait(true);
 
-                    // Any answer other than "NOAUTH" counts as signed in; "OK" means no visitor
-                    // code is returned, otherwise the answer is kept as the visitor code.
-                    if ((sResult != null) && (sResult != "NOAUTH"))
+                    // Any successful answer other than "NOAUTH" counts as signed in; "OK" means no
+                    // visitor code is returned, otherwise the answer is kept as the visitor code.
+                    if (response.IsSuccessStatusCode && (sResult != null) && (sResult != "NOAUTH"))
                     {
                         if (sResult != "OK")
                             Application.Current.Properties["vCode"] = sResult;
@@ -125,7 +125,7 @@ namespace uCongress
                         // Subscribe to Notifications topic of this congress
                         DependencyService.Get<IMethods>().FMCSubscribe(evtCode);
                     }
-                } catch (HttpRequestException ex) {
+                } catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is System.Xml.XmlException) {
                     await DisplayAlert("Exception Error", ex.ToString(), "OK").ConfigureAwait(true);
                 }
 

@@ -27,11 +27,13 @@ namespace uCongress
 
         async void cbSaveClicked(object sender, EventArgs e)
         {
-            // The notes are posted before the confirmation, and the page pops afterwards even if
-            // saving failed.
-            await StoreContactData().ConfigureAwait(true);
-            await DisplayAlert("Info", "Saved", "OK").ConfigureAwait(true);
-            await Navigation.PopAsync().ConfigureAwait(true);
+            // The notes are posted before the confirmation; the page pops only when saving
+            // succeeded, so after a failure the notes stay in the editor.
+            if (await StoreContactData().ConfigureAwait(true))
+            {
+                await DisplayAlert("Info", "Saved", "OK").ConfigureAwait(true);
+                await Navigation.PopAsync().ConfigureAwait(true);
+            }
         }
 
         /// <summary>
@@ -82,14 +84,15 @@ namespace uCongress
                     var content = response.Content;
                     String Parms = "";
                     Parms = await content.ReadAsStringAsync().ConfigureAwait(true);
-                    // Any reply other than exactly "OK" is shown as a save error, but the caller
-                    // still confirms and leaves the page.
+                    // Any reply other than exactly "OK" is shown as a save error, and the caller
+                    // stays on the page.
                     if (Parms != "OK")
                     {
                         await DisplayAlert("Error", Application.Current.Resources["ContactSError"].ToString(), "OK").ConfigureAwait(true);
                     }
                     content.Dispose();
                     formContent.Dispose();
+                    return Parms == "OK";
                 }
 
                 catch (HttpRequestException ex)

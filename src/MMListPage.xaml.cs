@@ -98,8 +98,8 @@ namespace uCongress
                         foreach (XElement xReg in xDoc.Descendants("xContact"))
                         {
                             // A missing Id attribute or xName, xData or xNotes element throws
-                            // here; only HttpRequestException is caught, so malformed XML is not
-                            // reported through the list alert.
+                            // here; it is not caught, as only request failures, timeouts and XML
+                            // that does not parse are reported through the list alert.
                             int xId = Convert.ToInt32(xReg.Attribute("Id").Value, CultureInfo.CurrentCulture);
                             AllContacts.Add(new aContact
                             {
@@ -111,7 +111,7 @@ namespace uCongress
                         }
                 }
             }
-            catch (HttpRequestException)
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is System.Xml.XmlException)
             {
                 await DisplayAlert("Error", Application.Current.Resources["CnNoList"].ToString(), "OK").ConfigureAwait(true);
             }
@@ -190,6 +190,7 @@ namespace uCongress
                     string responseString = await responseContent.ReadAsStringAsync().ConfigureAwait(true);
                     if (responseString == "OK")
                     {
+                        AllContacts.ElementAt(index).xNotes = TxNotes.Text;
                         await DisplayAlert("Info", Application.Current.Resources["CnUpdOk"].ToString(), "OK").ConfigureAwait(true);
                         // The dirty flag is cleared only on an exact "OK" reply; any other reply
                         // is shown as the error text and the edits stay marked unsaved.

@@ -278,7 +278,7 @@ namespace uCongress
 					}
 				}
 			}
-			catch (HttpRequestException)
+			catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
 			{
 				await DisplayAlert("Error", ((string)Application.Current.Resources["NoServer"]).ToString(), "OK").ConfigureAwait(true);
 			}

@@ -34,7 +34,9 @@ namespace uCongress
             async void cbScanClicked(Object sender, EventArgs e)
             {
                 // Subscribe before pushing the scan page so the "ScanComplete" message cannot
-                // arrive unheard. The handler unsubscribes itself, so each tap handles one scan.
+                // arrive unheard. The handler unsubscribes itself, so each tap handles one scan; a
+                // subscription left by a scan page closed without scanning is dropped first.
+                MessagingCenter.Unsubscribe<EvtScanPage, string>(this, "ScanComplete");
                 MessagingCenter.Subscribe<EvtScanPage, string>(this, "ScanComplete", async (msgSender, arg) =>
                 {
                     // The scanned string is handed to MMDataPage, and the subscription is removed

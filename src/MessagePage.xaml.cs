@@ -41,7 +41,7 @@ namespace uCongress
 					Application.Current.Properties[Application.Current.Properties["xCode"]?.ToString() + ".ntfcnRead"] = s;
 					// The list is persisted at once so read state survives an app restart. The
 					// icon change then shows the item as read.
-					await Application.Current.SavePropertiesAsync().ConfigureAwait(false);
+					await Application.Current.SavePropertiesAsync().ConfigureAwait(true);
 					((aMessage)e.Item).iIcon = "\uf2b6";
 				}
 
@@ -65,9 +65,9 @@ namespace uCongress
             {
                 try
                 {
-                    HttpResponseMessage response = await client.GetAsync(new Uri((string)Application.Current.Resources["WebServiceRootUrl"] + "xNotifications/?x=" + Application.Current.Properties["xCode"]?.ToString())).ConfigureAwait(false);
+                    HttpResponseMessage response = await client.GetAsync(new Uri((string)Application.Current.Resources["WebServiceRootUrl"] + "xNotifications/?x=" + Application.Current.Properties["xCode"]?.ToString())).ConfigureAwait(true);
                     HttpContent content = response.Content;
-                    string xMSGs = await content.ReadAsStringAsync().ConfigureAwait(false);
+                    string xMSGs = await content.ReadAsStringAsync().ConfigureAwait(true);
 
                     if (xMSGs != null)
                     {
@@ -102,7 +102,7 @@ namespace uCongress
                     }
 
                 }
-                catch (HttpRequestException ex)
+                catch (Exception ex)
                 {
                     await DisplayAlert("Exception Error", ex.ToString(), "OK").ConfigureAwait(false);
                 }
@@ -120,7 +120,7 @@ namespace uCongress
 			// twice.
 			if (!ListLoaded)
 			{
-				if (!await GetMsgList().ConfigureAwait(false))
+				if (!await GetMsgList().ConfigureAwait(true))
 				{
                     // A failed or empty load hides the list instead of showing it blank.
                     MsgListView.IsVisible = false;

@@ -124,6 +124,7 @@ namespace uCongress.Tests
         {
             Start(RunningNow("104"));
             Agenda(1);
+            Do("pick AgendaView 1", "tick", "back");
             Assert.EndsWith("Room B LIVE", Rows(Do("tick"))[3]);
             StartServer();
             Assert.DoesNotContain("LIVE", Do("tick"));

@@ -26,6 +26,7 @@ namespace uCongress.Tests
     {
         readonly string storage = Directory.CreateTempSubdirectory().FullName;
         protected EventServer Server;
+        HttpListener answering;
         protected int Port;
         protected Phone Phone;
 
@@ -67,6 +68,29 @@ namespace uCongress.Tests
                 free.Stop();
             }
             Server = new EventServer(folder, Port);
+        }
+
+        /// <summary>Puts in the server's place on its port one that answers every request with text.</summary>
+        protected void Answer(string text)
+        {
+            Server.Dispose();
+            answering = new HttpListener();
+            answering.Prefixes.Add($"http://127.0.0.1:{Port}/");
+            answering.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var response = answering.GetContext().Response;
+                        response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes(text));
+                        response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>Launches the app as a new process: Forms' and the app's static state anew, its storage kept.</summary>
@@ -113,6 +137,7 @@ namespace uCongress.Tests
         public void Dispose()
         {
             Server?.Dispose();
+            answering?.Close();
             try { Directory.Delete(storage, true); } catch (IOException) { }
         }
     }

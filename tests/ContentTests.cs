@@ -31,6 +31,7 @@ namespace uCongress.Tests
             Assert.Contains("== Venue ==\nweb CustomPageWebView: Eastham Conference Centre", Do("tap btFr7").Replace("\r", ""));
             Assert.Contains("== Floor Plan ==\nweb CustomPageWebView: Ground floor", Do("link CustomPageWebView file://floorplan/").Replace("\r", ""));
             Assert.Equal(2, Phone.Page.Navigation.NavigationStack.Count);
+            Assert.Contains("== Floor Plan ==", Do("link CustomPageWebView file://nosuch/"));
             Do("link CustomPageWebView https://maps.example.org/eastham-centre");
             Assert.Equal(new[] { "https://maps.example.org/eastham-centre" }, Browser.Opened);
         }
@@ -48,11 +49,15 @@ namespace uCongress.Tests
         }
 
         [Fact]
-        public void MessagesAreHiddenWhenThereAreNone()
+        public void MessagesAreHiddenWhenThereAreNoneOrTheReplyIsNotXml()
         {
             Start(doc => doc.Descendants("msg").Remove());
             SignIn();
             Do("tap btFr3");
+            Assert.False(Phone.Find<ListView>("MsgListView").IsVisible);
+            Answer("Service unavailable");
+            Assert.Contains("! Exception Error: System.Xml.XmlException", Do("back", "tap btFr3"));
+            Do("answer no");
             Assert.False(Phone.Find<ListView>("MsgListView").IsVisible);
         }
 

@@ -8,6 +8,7 @@ namespace uCongress.Tests
 {
     public class MeetMeTests : AppTest
     {
+        static void SofiaSaved(XDocument doc) => doc.Root.Element("Server").Add(new XElement("contact", new XAttribute("v", "1001"), new XAttribute("p", "1003"), "Pilot"));
         string Contacts() => new HttpClient().GetStringAsync(Root + "xMeet/?c=GetAllContacts&x=DEMO&v=1001").Result;
 
         [Fact]
@@ -33,28 +34,33 @@ namespace uCongress.Tests
             Do("answer no");
             Assert.IsType<MeetMePage>(Phone.Page);
             Assert.Contains("<xNotes>Call about the pilot</xNotes>", Contacts());
+            Assert.Contains("! Error: " + Text("ContactSError"), Do("tap BtScan", "scan 9999", "type TxNotes Unknown", "tap BtSave"));
+            Do("answer no");
+            Assert.IsType<MMDataPage>(Phone.Page);
+            Assert.Empty(Xamarin.Forms.Forms.Alerts);
         }
 
         [Fact]
         public void ContactListUpdatesAndDeletesContactsOnTheServer()
         {
-            Start();
+            Start(SofiaSaved);
             SignIn();
-            Assert.Equal(new[] { "Marco Rossi" }, Rows(Do("tap btFr4", "tap BtList")));
+            Assert.Equal(new[] { "Marco Rossi", "Sofia Lindqvist" }, Rows(Do("tap btFr4", "tap BtList")));
             Assert.Contains("TxNotes: [Met at the opening keynote; send the slides.]", Do("pick MMListView 1"));
             Assert.Contains("! Info: " + Text("CnUpdOk"), Do("type TxNotes Slides sent", "tap BtSave"));
             Do("answer no");
             Assert.Contains("<xNotes>Slides sent</xNotes>", Contacts());
+            Assert.Contains("TxNotes: [Slides sent]", Do("pick MMListView 2", "pick MMListView 1"));
             Assert.Contains("! Alert!: " + Text("CnDelConfirm") + " [Yes/No]", Do("tap BtDelete"));
             Assert.Contains("! Result: " + Text("CnRemoved"), Do("answer yes"));
-            Assert.Empty(Rows(Do("answer no")));
-            Assert.Equal("NODATA", Contacts());
+            Assert.Equal(new[] { "Sofia Lindqvist" }, Rows(Do("answer no")));
+            Assert.DoesNotContain("Marco", Contacts());
         }
 
         [Fact]
         public void UnsavedNotesAskBeforeSwitchingOrClosing()
         {
-            Start(doc => doc.Root.Element("Server").Add(new XElement("contact", new XAttribute("v", "1001"), new XAttribute("p", "1003"), "Pilot")));
+            Start(SofiaSaved);
             SignIn();
             Do("tap btFr4", "tap BtList", "pick MMListView 1", "type TxNotes changed");
             Assert.Contains("! Alert!: " + Text("CnDiscardConfirm"), Do("pick MMListView 2"));

@@ -50,6 +50,10 @@ namespace uCongress.Tests
             }
             Assert.Contains("! Error: " + Text("NoLogin"), Do("offline", "type EvtCode DEMO", "type VisCode 1001", "tap BtLogin"));
             Assert.False(Props.ContainsKey("xCode"));
+            Answer("OK");
+            Assert.Contains("! Exception Error: System.Xml.XmlException", Do("answer no", "online", "tap BtLogin"));
+            Assert.Contains("! Error: " + Text("NoLogin"), Do("answer no"));
+            Assert.False(Phone.Find<ActivityIndicator>("WaitLogin").IsRunning);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using Firebase.Messaging;
 
 namespace uCongress.Droid
@@ -25,9 +26,9 @@ namespace uCongress.Droid
             intent.AddFlags(ActivityFlags.ClearTop);
             PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
 
-            // Uses the channel created in MainActivity, so the channel id must stay the same in
-            // both places.
-            Notification.Builder notificationBuilder = new Notification.Builder(this, "UC_CHAN_ID")
+            // From Android 8.0 uses the channel created in MainActivity, so the channel id must
+            // stay the same in both places; older versions have no channels.
+            Notification.Builder notificationBuilder = (Build.VERSION.SdkInt >= BuildVersionCodes.O ? new Notification.Builder(this, "UC_CHAN_ID") : new Notification.Builder(this))
                 .SetSmallIcon(Resource.Drawable.notification)
                 .SetContentTitle("uCongress Notification")                
                 .SetContentText(messageBody)

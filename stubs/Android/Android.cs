@@ -81,6 +81,7 @@ namespace Android.App
         {
             readonly Notification n = new Notification();
             public Builder(Content.Context context, string channelId) { n.ChannelId = channelId; }
+            public Builder(Content.Context context) { }
             public Builder SetSmallIcon(int icon) { n.SmallIcon = icon; return this; }
             public Builder SetContentTitle(string title) { n.Title = title; return this; }
             public Builder SetContentText(string text) { n.Text = text; return this; }
