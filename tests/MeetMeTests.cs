@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net.Http;
 using System.Xml.Linq;
 using Xamarin.Forms;
@@ -54,7 +55,7 @@ namespace uCongress.Tests
             Assert.Contains("! Alert!: " + Text("CnDelConfirm") + " [Yes/No]", Do("tap BtDelete"));
             Assert.Contains("! Result: " + Text("CnRemoved"), Do("answer yes"));
             Assert.Equal(new[] { "Sofia Lindqvist" }, Rows(Do("answer no")));
-            Assert.DoesNotContain("Marco", Contacts());
+            Assert.Equal(new[] { "1003" }, XElement.Parse(Contacts()).Elements("xContact").Select(c => (string)c.Attribute("Id")));
         }
 
         [Fact]
