@@ -230,8 +230,8 @@ namespace uCongress
                             // session → xTrk → xDay to list every session of that day. If no
                             // session has that id, FirstOrDefault returns null and the Parent
                             // access throws.
-                            var Sess = from nm in xmlDoc.Descendants("Agenda").Descendants("xDay").Descendants("xTrk").Descendants("xSes") where (string)((XElement)nm).Attribute("Id") == extra select nm;
-                            var xWantedDay = ((XElement)Sess.FirstOrDefault().Parent).Parent;
+                            var Sess = from nm in xmlDoc.Descendants("Agenda").Descendants("xDay").Descendants("xTrk").Descendants("xSes") where (string)nm.Attribute("Id") == extra select nm;
+                            var xWantedDay = Sess.FirstOrDefault().Parent.Parent;
                             DaySesionGroup dayGrop2 = new DaySesionGroup();
                             dayGrop2.LongName = xWantedDay.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture);
                             var TrackList2 = from d in xWantedDay.Descendants("xTrk") select d;
@@ -493,7 +493,7 @@ namespace uCongress
                             AllFavSessions.RemoveAt(iId);
                         }
 
-                        CrossLocalNotifications.Current.Cancel((sId));
+                        CrossLocalNotifications.Current.Cancel(sId);
                     }
                     break;
                 }

@@ -29,7 +29,7 @@ namespace uCongress
                 {
                     // If no section has an lUrl equal to section, contents is null and the next
                     // line throws.
-                    XElement contents = (XElement)xmlDoctmp.Descendants("AppInfo").Descendants("Content").Descendants("section").Where(x => (string)x.Attribute("lUrl") == section).FirstOrDefault();
+                    XElement contents = xmlDoctmp.Descendants("AppInfo").Descendants("Content").Descendants("section").Where(x => (string)x.Attribute("lUrl") == section).FirstOrDefault();
                     Title = contents.Element("title").Value;
                     tmp.Html = "<html><body style=\"margin:0;\">" + contents.Element("body").Value + "</body></html>";
                     CustomPageWebView.Source = tmp;
@@ -50,7 +50,7 @@ namespace uCongress
                     string xtraPage = e.Url.Substring(7, e.Url.Length - 8);
 
                     HtmlWebViewSource tmp = new HtmlWebViewSource();
-                    XElement contents = (XElement)xmlDoctmp.Descendants("AppInfo").Descendants("Content").Descendants("section").Where(x => (string)x.Attribute("lUrl") == xtraPage).FirstOrDefault();
+                    XElement contents = xmlDoctmp.Descendants("AppInfo").Descendants("Content").Descendants("section").Where(x => (string)x.Attribute("lUrl") == xtraPage).FirstOrDefault();
                     // A link to a section that is not in the data leaves the page as it is.
                     if (contents != null)
                     {

@@ -39,7 +39,7 @@ namespace uCongress
                     IEnumerable<XElement> listOfInfoItems = from item in xmlDoctmp.Descendants("section")
                                                             where (int?)item.Attribute("id") == itemId
                                                             select item;
-                    XElement itemFound = (XElement)listOfInfoItems.FirstOrDefault();
+                    XElement itemFound = listOfInfoItems.FirstOrDefault();
 
                     // If no section matches itemId, itemFound is null and this throws.
                     Title = itemFound.Element("title").Value;

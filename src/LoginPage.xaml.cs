@@ -41,7 +41,7 @@ namespace uCongress
                     WaitLogin.IsRunning = true;
                     WaitLogin.IsVisible = true;
                     // Codes are appended to the query string as typed, without URL encoding.
-                    string sUrl = ((string)Application.Current.Resources["WebServiceRootUrl"]).ToString() + "xAuth/?x=" + evtCode;
+                    string sUrl = (string)Application.Current.Resources["WebServiceRootUrl"] + "xAuth/?x=" + evtCode;
                     if (visCode != null) sUrl += "&v=" + visCode;
                     HttpResponseMessage response = await httpClient.GetAsync(new Uri(sUrl)).ConfigureAwait(true);
                     HttpContent htContent = response.Content;
@@ -57,9 +57,9 @@ namespace uCongress
 
                         // Retrieve Agenda and store it local
                         if (Application.Current.Properties.ContainsKey(evtCode + ".Sync"))
-                            sUrl = ((string)Application.Current.Resources["WebServiceRootUrl"]).ToString() + "xAgenda/?x=" + evtCode + "&u=" + Application.Current.Properties[evtCode + ".Sync"]?.ToString();
+                            sUrl = (string)Application.Current.Resources["WebServiceRootUrl"] + "xAgenda/?x=" + evtCode + "&u=" + Application.Current.Properties[evtCode + ".Sync"]?.ToString();
                         else
-                            sUrl = ((string)Application.Current.Resources["WebServiceRootUrl"]).ToString() + "xAgenda/?x=" + evtCode;
+                            sUrl = (string)Application.Current.Resources["WebServiceRootUrl"] + "xAgenda/?x=" + evtCode;
                         response = await httpClient.GetAsync(new Uri(sUrl)).ConfigureAwait(true);
                         htContent = response.Content;
                         sResult = await htContent.ReadAsStringAsync().ConfigureAwait(true);
@@ -82,7 +82,7 @@ namespace uCongress
                                 await Application.Current.SavePropertiesAsync().ConfigureAwait(true);
 
                                 // Congress banner image source
-                                sResult = ((string)Application.Current.Resources["WebServiceRootUrl"]).ToString() + "xAuth/xBanner.asp?l=" + Application.Current.Properties["xCode"]?.ToString();
+                                sResult = (string)Application.Current.Resources["WebServiceRootUrl"] + "xAuth/xBanner.asp?l=" + Application.Current.Properties["xCode"]?.ToString();
                                 // Caching is disabled so the banner is fetched fresh on each
                                 // sign-in.
                                 var source = new UriImageSource

@@ -197,7 +197,7 @@ namespace uCongress
 						BtPage = btPage[BtIdx - 1];
 						// With no stored entry, tiles 1–3 open without login and tiles 4–9 need a
 						// visitor code.
-						btLogin = BtIdx > 3 ? true : false;
+						btLogin = BtIdx > 3;
 					}
 					if (btVisible)
 					{
@@ -239,7 +239,7 @@ namespace uCongress
 									break;
 							}
 						}
-						else await DisplayAlert("Not Available", ((string)Application.Current.Resources["MustLoginMsg"]).ToString(), "OK").ConfigureAwait(true);
+						else await DisplayAlert("Not Available", (string)Application.Current.Resources["MustLoginMsg"], "OK").ConfigureAwait(true);
 					}
 				}
 			}
@@ -249,7 +249,7 @@ namespace uCongress
 			HttpClient httpClient = new HttpClient();
 			try
 			{
-				string url = ((string)Application.Current.Resources["WebServiceRootUrl"]).ToString() +
+				string url = (string)Application.Current.Resources["WebServiceRootUrl"] +
 						"xQuestions/?c=GetmySession" +
 						"&x=" + Application.Current.Properties["xCode"]?.ToString() +
 						"&v=" + Application.Current.Properties["vCode"]?.ToString();
@@ -269,25 +269,25 @@ namespace uCongress
 						}
 						else
 						{
-							await DisplayAlert("Error", ((string)Application.Current.Resources["NotInSession"]).ToString(), "OK").ConfigureAwait(true);
+							await DisplayAlert("Error", (string)Application.Current.Resources["NotInSession"], "OK").ConfigureAwait(true);
 						}
 					}
 					else
 					{
-						await DisplayAlert("Error", ((string)Application.Current.Resources["InvalidSession"]).ToString(), "OK").ConfigureAwait(true);
+						await DisplayAlert("Error", (string)Application.Current.Resources["InvalidSession"], "OK").ConfigureAwait(true);
 					}
 				}
 			}
 			catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
 			{
-				await DisplayAlert("Error", ((string)Application.Current.Resources["NoServer"]).ToString(), "OK").ConfigureAwait(true);
+				await DisplayAlert("Error", (string)Application.Current.Resources["NoServer"], "OK").ConfigureAwait(true);
 			}
 			httpClient.Dispose();
 		}
 
 		private async void btHam1Clicked(object sender, EventArgs args)
 		{
-			var answer = await DisplayAlert("Alert!", ((string)Application.Current.Resources["ConfirmLogout"]).ToString(), "Yes", "No").ConfigureAwait(true);
+			var answer = await DisplayAlert("Alert!", (string)Application.Current.Resources["ConfirmLogout"], "Yes", "No").ConfigureAwait(true);
 			if (answer)
 			{
 				// Runs before "xCode" is removed, because it needs the event code.

@@ -15,7 +15,7 @@ namespace uCongress.Droid
         /// </summary>
         public void FMCSubscribe(string topic)
         {
-            if (MainActivity.PlaySrv == true)
+            if (MainActivity.PlaySrv)
             {
                 FirebaseMessaging.Instance.SubscribeToTopic(topic);
             }
@@ -23,7 +23,7 @@ namespace uCongress.Droid
         
         public void FMCUnSubscribe(string topic)
         {
-            if (MainActivity.PlaySrv == true)
+            if (MainActivity.PlaySrv)
             {
                 FirebaseMessaging.Instance.UnsubscribeFromTopic(topic);
             }
@@ -37,11 +37,11 @@ namespace uCongress.Droid
         {
             if (fl)
             {
-                (MainActivity.Instance).Window.SetFlags(WindowManagerFlags.KeepScreenOn, WindowManagerFlags.KeepScreenOn);
+                MainActivity.Instance.Window.SetFlags(WindowManagerFlags.KeepScreenOn, WindowManagerFlags.KeepScreenOn);
             }
             else
             {
-                (MainActivity.Instance).Window.SetFlags(0, WindowManagerFlags.KeepScreenOn);
+                MainActivity.Instance.Window.SetFlags(0, WindowManagerFlags.KeepScreenOn);
             }
         }
     }
