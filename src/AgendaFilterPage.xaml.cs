@@ -59,7 +59,7 @@ namespace uCongress
                                 // The day's id is taken from the Id attribute of the first
                                 // grandchild element, so each xDay must have at least one nested
                                 // element carrying it.
-                                xAgendaFilterList.Add(new AgendaFilterItem { iId = Convert.ToInt32(papa.Descendants().First().Descendants().First().Attribute("Id").Value, CultureInfo.CurrentCulture), iTitle = papa.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture), iIcon = ImageSource.FromFile("date.png") });
+                                xAgendaFilterList.Add(new AgendaFilterItem { iId = Convert.ToInt32(papa.Descendants().First().Descendants().First().Attribute("Id").Value, CultureInfo.CurrentCulture), iTitle = papa.Attribute("dt").Value, iIcon = ImageSource.FromFile("date.png") });
                             }
                             break;
                         case 3:
@@ -73,7 +73,7 @@ namespace uCongress
                                     // given id is listed; later titles for that id are ignored.
                                     if (!xAgendaFilterList.Any(x => x.iId == iMatch))
                                     {
-                                        xAgendaFilterList.Add(new AgendaFilterItem { iId = Convert.ToInt32(child.Attribute("id").Value, CultureInfo.CurrentCulture), iTitle = child.Attribute("tl").Value.ToString(CultureInfo.CurrentCulture), iIcon = ImageSource.FromFile("hall.png") });
+                                        xAgendaFilterList.Add(new AgendaFilterItem { iId = Convert.ToInt32(child.Attribute("id").Value, CultureInfo.CurrentCulture), iTitle = child.Attribute("tl").Value, iIcon = ImageSource.FromFile("hall.png") });
                                     }
                                 }
                             }

@@ -165,7 +165,7 @@ namespace uCongress
                             foreach (XElement xD in xDay)
                             {
                                 DaySesionGroup dayGrop = new DaySesionGroup();
-                                dayGrop.LongName = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture);
+                                dayGrop.LongName = xD.Attribute("dt").Value;
                                 var TrackList = from d in xD.Descendants("xTrk") select d;
                                 foreach (XElement xT in TrackList)
                                 {
@@ -188,8 +188,8 @@ namespace uCongress
                                         // The sh and eh attributes are parsed with the current
                                         // culture, so the stored text must match the device's date
                                         // format or Convert.ToDateTime throws.
-                                        var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                        var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+                                        var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value, CultureInfo.CurrentCulture);
+                                        var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value, CultureInfo.CurrentCulture);
                                         // MinStHour and MaxEndHour are set by the first loaded
                                         // session and then widened, so they span every loaded
                                         // session of every day.
@@ -212,11 +212,11 @@ namespace uCongress
                                         dayGrop.Add(new aSession
                                         {
                                             Id = ThisSessionId,
-                                            Title = xS.Element("sTl").Value.ToString(CultureInfo.CurrentCulture),
-                                            Date = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture),
+                                            Title = xS.Element("sTl").Value,
+                                            Date = xD.Attribute("dt").Value,
                                             StHour = dtStHour,
                                             EndHour = dtEndHour,
-                                            Track = xT.Attribute("tl").Value.ToString(CultureInfo.CurrentCulture),
+                                            Track = xT.Attribute("tl").Value,
                                             IsFav = AllFavSessions.Contains(ThisSessionId).ToString(CultureInfo.CurrentCulture)
                                         });
                                     }
@@ -233,7 +233,7 @@ namespace uCongress
                             var Sess = from nm in xmlDoc.Descendants("Agenda").Descendants("xDay").Descendants("xTrk").Descendants("xSes") where (string)nm.Attribute("Id") == extra select nm;
                             var xWantedDay = Sess.FirstOrDefault().Parent.Parent;
                             DaySesionGroup dayGrop2 = new DaySesionGroup();
-                            dayGrop2.LongName = xWantedDay.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture);
+                            dayGrop2.LongName = xWantedDay.Attribute("dt").Value;
                             var TrackList2 = from d in xWantedDay.Descendants("xTrk") select d;
                             foreach (XElement xT in TrackList2)
                             {
@@ -241,8 +241,8 @@ namespace uCongress
                                 foreach (XElement xS in Sessions)
                                 {
                                     int ThisSessionId = Convert.ToInt32(xS.Attribute("Id").Value, CultureInfo.CurrentCulture);
-                                    var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                    var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+                                    var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value, CultureInfo.CurrentCulture);
+                                    var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value, CultureInfo.CurrentCulture);
 
                                     if (dayGrop2.Count > 0)
                                     {
@@ -263,11 +263,11 @@ namespace uCongress
                                     dayGrop2.Add(new aSession
                                     {
                                         Id = ThisSessionId,
-                                        Title = xS.Element("sTl").Value.ToString(CultureInfo.CurrentCulture),
-                                        Date = xWantedDay.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture),
+                                        Title = xS.Element("sTl").Value,
+                                        Date = xWantedDay.Attribute("dt").Value,
                                         StHour = dtStHour,
                                         EndHour = dtEndHour,
-                                        Track = xT.Attribute("tl").Value.ToString(CultureInfo.CurrentCulture),
+                                        Track = xT.Attribute("tl").Value,
                                         IsFav = AllFavSessions.Contains(ThisSessionId).ToString(CultureInfo.CurrentCulture)
                                     });
                                 }
@@ -280,7 +280,7 @@ namespace uCongress
                             foreach (XElement xD in xDayByTrack)
                             {
                                 DaySesionGroup dayGrop = new DaySesionGroup();
-                                dayGrop.LongName = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture);
+                                dayGrop.LongName = xD.Attribute("dt").Value;
                                 var TrackList = from d in xD.Descendants("xTrk") select d;
                                 foreach (XElement xT in TrackList)
                                 {
@@ -292,8 +292,8 @@ namespace uCongress
                                         foreach (XElement xS in Sessions)
                                         {
                                             int ThisSessionId = Convert.ToInt32(xS.Attribute("Id").Value, CultureInfo.CurrentCulture);
-                                            var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                            var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+                                            var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value, CultureInfo.CurrentCulture);
+                                            var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value, CultureInfo.CurrentCulture);
                                             if (MinStHour != default(DateTime))
                                             {
                                                 if (MinStHour > dtStHour)
@@ -313,11 +313,11 @@ namespace uCongress
                                             dayGrop.Add(new aSession
                                             {
                                                 Id = ThisSessionId,
-                                                Title = xS.Element("sTl").Value.ToString(CultureInfo.CurrentCulture),
-                                                Date = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture),
+                                                Title = xS.Element("sTl").Value,
+                                                Date = xD.Attribute("dt").Value,
                                                 StHour = dtStHour,
                                                 EndHour = dtEndHour,
-                                                Track = xT.Attribute("tl").Value.ToString(CultureInfo.CurrentCulture),
+                                                Track = xT.Attribute("tl").Value,
                                                 IsFav = AllFavSessions.Contains(ThisSessionId).ToString(CultureInfo.CurrentCulture)
                                             });
                                         }
@@ -337,7 +337,7 @@ namespace uCongress
                             foreach (XElement xD in xDaySp)
                             {
                                 DaySesionGroup dayGrop = new DaySesionGroup();
-                                dayGrop.LongName = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture);
+                                dayGrop.LongName = xD.Attribute("dt").Value;
                                 var TrackList = from d in xD.Descendants("xTrk") select d;
                                 foreach (XElement xT in TrackList)
                                 {
@@ -350,8 +350,8 @@ namespace uCongress
                                         // session.
                                         if (("," + sSes + ",").Contains("," + ThisSessionId.ToString(CultureInfo.CurrentCulture) + ",", StringComparison.CurrentCulture))
                                         {
-                                            var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                            var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+                                            var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value, CultureInfo.CurrentCulture);
+                                            var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value, CultureInfo.CurrentCulture);
                                             if (MinStHour != default(DateTime))
                                             {
                                                 if (MinStHour > dtStHour)
@@ -371,11 +371,11 @@ namespace uCongress
                                             dayGrop.Add(new aSession
                                             {
                                                 Id = ThisSessionId,
-                                                Title = xS.Element("sTl").Value.ToString(CultureInfo.CurrentCulture),
-                                                Date = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture),
+                                                Title = xS.Element("sTl").Value,
+                                                Date = xD.Attribute("dt").Value,
                                                 StHour = dtStHour,
                                                 EndHour = dtEndHour,
-                                                Track = xT.Attribute("tl").Value.ToString(CultureInfo.CurrentCulture),
+                                                Track = xT.Attribute("tl").Value,
                                                 IsFav = AllFavSessions.Contains(ThisSessionId).ToString(CultureInfo.CurrentCulture)
                                             });
                                         }
@@ -400,7 +400,7 @@ namespace uCongress
                             foreach (XElement xD in xDayAr)
                             {
                                 DaySesionGroup dayGrop = new DaySesionGroup();
-                                dayGrop.LongName = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture);
+                                dayGrop.LongName = xD.Attribute("dt").Value;
                                 var TrackList = from d in xD.Descendants("xTrk") select d;
                                 foreach (XElement xT in TrackList)
                                 {
@@ -416,8 +416,8 @@ namespace uCongress
                                             || xS.Element("sTl").Value.ToLower(CultureInfo.CurrentCulture).Contains(extra.ToLower(CultureInfo.CurrentCulture), StringComparison.CurrentCulture)
                                             || xS.Element("sDt").Value.ToLower(CultureInfo.CurrentCulture).Contains(extra.ToLower(CultureInfo.CurrentCulture), StringComparison.CurrentCulture))
                                         {
-                                            var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
-                                            var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+                                            var dtStHour = Convert.ToDateTime(xS.Attribute("sh").Value, CultureInfo.CurrentCulture);
+                                            var dtEndHour = Convert.ToDateTime(xS.Attribute("eh").Value, CultureInfo.CurrentCulture);
                                             if (MinStHour != default(DateTime))
                                             {
                                                 if (MinStHour > dtStHour)
@@ -437,11 +437,11 @@ namespace uCongress
                                             dayGrop.Add(new aSession
                                             {
                                                 Id = ThisSessionId,
-                                                Title = xS.Element("sTl").Value.ToString(CultureInfo.CurrentCulture),
-                                                Date = xD.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture),
+                                                Title = xS.Element("sTl").Value,
+                                                Date = xD.Attribute("dt").Value,
                                                 StHour = dtStHour,
                                                 EndHour = dtEndHour,
-                                                Track = xT.Attribute("tl").Value.ToString(CultureInfo.CurrentCulture),
+                                                Track = xT.Attribute("tl").Value,
                                                 IsFav = AllFavSessions.Contains(ThisSessionId).ToString(CultureInfo.CurrentCulture)
                                             });
                                         }

@@ -45,8 +45,8 @@ namespace uCongress
                     foreach (XElement xel in xmlInfo.Descendants("section")) {
                         infoMenu.Add(new InfoItem() {
                             iId = Convert.ToInt32(xel.Attribute("id").Value, System.Globalization.CultureInfo.CurrentCulture),
-                            iTitle = xel.Element("title").Value.ToString(System.Globalization.CultureInfo.CurrentCulture),
-                            iBody = xel.Element("body").Value.ToString(System.Globalization.CultureInfo.CurrentCulture)
+                            iTitle = xel.Element("title").Value,
+                            iBody = xel.Element("body").Value
                         });
                     }
                 }

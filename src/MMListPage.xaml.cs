@@ -104,9 +104,9 @@ namespace uCongress
                             AllContacts.Add(new aContact
                             {
                                 Id = xId,
-                                xName = xReg.Element("xName").Value.ToString(CultureInfo.CurrentCulture),
-                                xData = xReg.Element("xData").Value.ToString(CultureInfo.CurrentCulture),
-                                xNotes = xReg.Element("xNotes").Value.ToString(CultureInfo.CurrentCulture)
+                                xName = xReg.Element("xName").Value,
+                                xData = xReg.Element("xData").Value,
+                                xNotes = xReg.Element("xNotes").Value
                             });
                         }
                 }

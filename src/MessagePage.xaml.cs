@@ -87,11 +87,11 @@ namespace uCongress
                                 {
                                     // Each "msg" element needs "id" and "dt" attributes and a
                                     // "body" child. The id must be an integer.
-                                    int iID = Convert.ToInt32(msg.Attribute("id").Value.ToString());
+                                    int iID = Convert.ToInt32(msg.Attribute("id").Value);
 									// This uses the same comma-wrapped lookup as the tap handler,
 									// so read state agrees between the two places.
 									if (("," + s + ",").IndexOf("," + iID.ToString() + ",") != -1) { sIconKey = "\uf2b6"; } else { sIconKey = "\uf0e0"; }
-									AllMsgs.Add(new aMessage() { id = iID, xDate = Convert.ToDateTime(msg.Attribute("dt").Value.ToString()), xBody = msg.Element("body").Value.ToString(), iIcon = sIconKey });
+									AllMsgs.Add(new aMessage() { id = iID, xDate = Convert.ToDateTime(msg.Attribute("dt").Value), xBody = msg.Element("body").Value, iIcon = sIconKey });
                                 }
 
                                 ReturnValue = true;

@@ -29,23 +29,23 @@ namespace uCongress
                         select ses;
             var sesItem = query.FirstOrDefault();
 
-            sTitle.Text = sesItem.Element("sTl").Value.ToString(CultureInfo.CurrentCulture);
+            sTitle.Text = sesItem.Element("sTl").Value;
             // Date comes from the xSes grandparent and the track from its parent, so the cached
             // XML must keep that nesting.
-            sDate.Text = sesItem.Parent.Parent.Attribute("dt").Value.ToString(CultureInfo.CurrentCulture);
+            sDate.Text = sesItem.Parent.Parent.Attribute("dt").Value;
             // sh and eh are parsed with the current culture and shown as a range, e.g. "09:00 -
             // 10:30".
-            sTime.Text = Convert.ToDateTime(sesItem.Attribute("sh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture).ToString("HH:mm", CultureInfo.CurrentCulture) +
-                " - " + Convert.ToDateTime(sesItem.Attribute("eh").Value.ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture).ToString("HH:mm", CultureInfo.CurrentCulture);
-            sTrack.Text = sesItem.Parent.Attribute("tl").Value.ToString(CultureInfo.CurrentCulture);
+            sTime.Text = Convert.ToDateTime(sesItem.Attribute("sh").Value, CultureInfo.CurrentCulture).ToString("HH:mm", CultureInfo.CurrentCulture) +
+                " - " + Convert.ToDateTime(sesItem.Attribute("eh").Value, CultureInfo.CurrentCulture).ToString("HH:mm", CultureInfo.CurrentCulture);
+            sTrack.Text = sesItem.Parent.Attribute("tl").Value;
             // An ev attribute of "0" disables evaluation for this session.
-            if (sesItem.Attribute("ev").Value.ToString(CultureInfo.CurrentCulture) == "0")
+            if (sesItem.Attribute("ev").Value == "0")
             {
                 BtEvaluate.IsEnabled = false;
             }
 
             sDescription.Source = new HtmlWebViewSource { Html = "<html><body style=\"color:#606060;margin:5px;\">" + 
-                    sesItem.Element("sDt").Value.ToString(CultureInfo.CurrentCulture) + "</body></html>" };                
+                    sesItem.Element("sDt").Value + "</body></html>" };                
             // Links in the description are opened as speaker pages instead of in the web view.
             sDescription.Navigating += SDescription_Navigating;
 
