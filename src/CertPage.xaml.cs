@@ -27,9 +27,7 @@ namespace uCongress
             }
             else
             {
-                HtmlWebViewSource s = new HtmlWebViewSource();
-                s.Html = "<html><body><p style=\"text-align:center;margin-top:50px;\">NO INTERNET CONNECTION</p></body></html>";
-                CertWebView.Source = s;
+                CertWebView.Source = new HtmlWebViewSource { Html = "<html><body><p style=\"text-align:center;margin-top:50px;\">NO INTERNET CONNECTION</p></body></html>" };
             }
         }
     }

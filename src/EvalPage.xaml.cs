@@ -23,9 +23,7 @@ namespace uCongress
             }
             else
             {
-                HtmlWebViewSource s = new HtmlWebViewSource();
-                s.Html = "<html><body><p style=\"text-align:center;margin-top:50px;\">NO INTERNET CONNECTION</p></body></html>";
-                EvalWebView.Source = s;
+                EvalWebView.Source = new HtmlWebViewSource { Html = "<html><body><p style=\"text-align:center;margin-top:50px;\">NO INTERNET CONNECTION</p></body></html>" };
             }
         }
     }

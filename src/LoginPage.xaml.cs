@@ -114,7 +114,6 @@ namespace uCongress
                                         WelcomeMsg[1] = xmlAgenda.Root.Element("Welcome").Attribute("date").Value;
                                     }
                                 }
-                                xmlAgenda = null;
                             }
 
                             logged = true;

@@ -49,9 +49,7 @@ namespace uCongress
                     // throws KeyNotFoundException out of this method.
                     HttpResponseMessage response = await hC.GetAsync(new Uri(Application.Current.Resources["WebServiceRootUrl"].ToString() + "xMeet/?c=GetContactData&x=" + Application.Current.Properties["xCode"] + "&v=" + Application.Current.Properties["vCode"] + "&p=" + vCode)).ConfigureAwait(true);
                     HttpContent content = response.Content;
-                    String Parms = "";
-
-                    Parms = await content.ReadAsStringAsync().ConfigureAwait(true);
+                    String Parms = await content.ReadAsStringAsync().ConfigureAwait(true);
                     // "NODATA" from the service leaves the label's current text unchanged, as does
                     // an empty body.
                     if (Parms != null && Parms != "NODATA")
@@ -60,7 +58,7 @@ namespace uCongress
                     }
                 }
 
-                catch (HttpRequestException ex)
+                catch (HttpRequestException)
                 {
                     await DisplayAlert("Error", Application.Current.Resources["ContactGError"].ToString(), "OK").ConfigureAwait(true);
                 }
@@ -82,8 +80,7 @@ namespace uCongress
                     });
                     var response = await hC.PostAsync(new Uri(url), formContent).ConfigureAwait(true);
                     var content = response.Content;
-                    String Parms = "";
-                    Parms = await content.ReadAsStringAsync().ConfigureAwait(true);
+                    String Parms = await content.ReadAsStringAsync().ConfigureAwait(true);
                     // Any reply other than exactly "OK" is shown as a save error, and the caller
                     // stays on the page.
                     if (Parms != "OK")
@@ -95,7 +92,7 @@ namespace uCongress
                     return Parms == "OK";
                 }
 
-                catch (HttpRequestException ex)
+                catch (HttpRequestException)
                 {
                     await DisplayAlert("Error", Application.Current.Resources["ContactSError"].ToString(), "OK").ConfigureAwait(true);
                 }

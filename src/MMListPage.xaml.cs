@@ -88,7 +88,7 @@ namespace uCongress
             {
                 var response = await client.GetAsync(new Uri(url)).ConfigureAwait(true);
                 var responseContent = response.Content;
-                string responseString = await responseContent.ReadAsStringAsync().ConfigureAwait(true); ;
+                string responseString = await responseContent.ReadAsStringAsync().ConfigureAwait(true);
                 // "ERROR" and "NODATA" are plain-text replies rather than XML, so they are
                 // filtered out before parsing and leave the list empty.
                 if (responseString != null && responseString != "ERROR" && responseString != "NODATA")
@@ -144,7 +144,7 @@ namespace uCongress
                     {
                         var response = await client.GetAsync(new Uri(url)).ConfigureAwait(true);
                         var responseContent = response.Content;
-                        string responseString = await responseContent.ReadAsStringAsync().ConfigureAwait(true); ;
+                        string responseString = await responseContent.ReadAsStringAsync().ConfigureAwait(true);
                         if (responseString != null && responseString != "ERROR")
                         {
                             // The row is removed only after the service accepts the delete; an
@@ -200,8 +200,6 @@ namespace uCongress
                         await DisplayAlert("Error", responseString, "OK").ConfigureAwait(true);
                     responseContent.Dispose();
                     content.Dispose();
-                    content = null;
-                    responseContent = null;
                 }
                 catch (HttpRequestException)
                 {

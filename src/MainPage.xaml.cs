@@ -129,11 +129,10 @@ namespace uCongress
 							if (xitem != null)
 							{
 								AdvPopup.IsVisible = true;
-								var adSource = new HtmlWebViewSource
+								AdvWebView.Source = new HtmlWebViewSource
 								{
 									Html = "<html><body style=\"margin:0;\">" + xitem.Value + "</body></html>"
 								};
-								AdvWebView.Source = adSource;
 								// Links inside the ad are sent to the system browser, not the
 								// popup.
 								AdvWebView.Navigating += AdvWebView_Navigating;

@@ -30,12 +30,10 @@ namespace uCongress
                     // No matching speaker leaves the web view empty.
                     if (spk != null)
                     {
-                        string html = "<html><body style=\"margin:0;\">" + spk.Element("bio").Value + "</body></html>";
-                        HtmlWebViewSource bsource = new HtmlWebViewSource
+                        SpkWebView.Source = new HtmlWebViewSource
                         {
-                            Html = html
+                            Html = "<html><body style=\"margin:0;\">" + spk.Element("bio").Value + "</body></html>"
                         };
-                        SpkWebView.Source = bsource;
                     }
                 }
             }
